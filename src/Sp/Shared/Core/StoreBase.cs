@@ -1,0 +1,9 @@
+namespace Sp.Shared.Core
+{
+    /// <summary>
+    /// Base of the stores.
+    /// </summary>
+    public abstract class StoreBase
+    {
+    }
+}
