@@ -1,6 +1,9 @@
 // Stand-in for the execution runtime, which is outside code that this repository doesn't have.
-// It decodes nothing and does nothing with the key. No body is known yet, so every id throws.
+// It decodes nothing and does nothing with the key: it looks the method id up among the bodies
+// that the project holds (Sp.Agent.Local.Core.Stores.StoreBodies) and runs that body with the
+// instance and the arguments that it is given. An unknown id throws.
 using System;
+using Sp.Agent.Local.Core.Stores;
 
 namespace Sp.Agent.Core.Execution
 {
@@ -21,7 +24,12 @@ namespace Sp.Agent.Core.Execution
         /// <returns>The result of the body; null for a member that returns nothing.</returns>
         public static object ExecuteMethod(object instance, string methodId, string key, object[] args, Type[] genericArguments = null, Type[] parameterTypes = null)
         {
-            throw new MissingMethodException("No body is known for the method id " + methodId + ".");
+            if (!StoreBodies.ById.TryGetValue(methodId, out var body))
+            {
+                throw new MissingMethodException("No body is known for the method id " + methodId + ".");
+            }
+
+            return body(instance, args);
         }
     }
 }
