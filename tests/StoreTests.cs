@@ -1,6 +1,6 @@
 using System;
-using System.IO;
 using System.ComponentModel.Composition;
+using System.IO;
 using System.Linq;
 using Sp.Agent.Local.Core.Stores;
 using Xunit;
