@@ -159,9 +159,17 @@ namespace Sp.Agent.Local.Core.Stores
 
         private static Tuple<string, byte[]> ReadLicence(FileInfo file)
         {
-            using (var stream = new FileStream(file.FullName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            return Tuple.Create(Path.GetFileNameWithoutExtension(file.Name), ReadShared(file.FullName));
+        }
+
+        /// <summary>
+        /// Reads a file through StreamExtensions.ToByteArray, while other handles may write it.
+        /// </summary>
+        private static byte[] ReadShared(string path)
+        {
+            using (var stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
-                return Tuple.Create(Path.GetFileNameWithoutExtension(file.Name), stream.ToByteArray());
+                return stream.ToByteArray();
             }
         }
 
@@ -180,12 +188,9 @@ namespace Sp.Agent.Local.Core.Stores
             var probeFile = ProbeFile(store, productId);
             var written = Guid.NewGuid().ToByteArray();
             File.WriteAllBytes(probeFile, written);
-            using (var stream = new FileStream(probeFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            if (!ReadShared(probeFile).SequenceEqual(written))
             {
-                if (!stream.ToByteArray().SequenceEqual(written))
-                {
-                    throw new IOException("The store did not read back what was written to " + probeFile + ".");
-                }
+                throw new IOException("The store did not read back what was written to " + probeFile + ".");
             }
         }
 
