@@ -130,6 +130,12 @@ internal sealed class StoreByCB : Store, IContainerStore, IFileStore, ICommonSto
 
             // Delete licensing folder as that's the only file that should be there
             this.RemoveLicense(productId);
+            // Any other entry left keeps the folder
+            if (targetDir.EnumerateFileSystemInfos().Any())
+            {
+                return false;
+            }
+
             targetDir.Delete();
         }
 

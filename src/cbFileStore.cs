@@ -161,8 +161,8 @@ internal sealed class lr2072_fensadex : ow2072_fensadex, Ik2072_fensadex, IO2072
         esp?.Invoke(ad);
     }
     /// <summary>
-    /// Returns false only while licence files remain, and leaves the folder untouched. A missing
-    /// folder counts as already removed.
+    /// Returns false while licence files or other entries remain, and leaves the folder untouched.
+    /// A missing folder counts as already removed.
     /// </summary>
     bool Ik2072_fensadex.Uninitialize(Iq2072_fensadex productId)
     {
@@ -175,9 +175,13 @@ internal sealed class lr2072_fensadex : ow2072_fensadex, Ik2072_fensadex, IO2072
             {
                 return false;
             }
-            // qzm runs before the folder delete. DirectoryInfo.Delete() without recursion throws
-            // IOException if anything remains in the folder afterwards.
+            // qzm runs before the folder delete. Anything that remains in the folder afterwards
+            // keeps it, and false is returned.
             qzm(productId);
+            if (ad.EnumerateFileSystemInfos().Any())
+            {
+                return false;
+            }
             ad.Delete();
         }
         return true;

@@ -188,6 +188,11 @@ namespace Sp.Agent.Local.Tests
             Assert.True(File.Exists(Path.Combine(ProductFolder, "KEY-1.lic")));
 
             File.Delete(Path.Combine(ProductFolder, "KEY-1.lic"));
+            File.WriteAllBytes(Path.Combine(ProductFolder, "data.bin"), new byte[] { 1 });
+            Assert.False(calls.Uninitialize(product));
+            Assert.True(File.Exists(Path.Combine(ProductFolder, "data.bin")));
+
+            File.Delete(Path.Combine(ProductFolder, "data.bin"));
             Assert.True(calls.Uninitialize(product));
             Assert.False(Directory.Exists(ProductFolder));
         }

@@ -159,8 +159,12 @@ namespace Sp.Agent.Local
 
                 // Must run before Delete so license files are guarded at the moment of removal.
                 GuardAgainstRemovalOfLicenseFiles(productId);
-                // DirectoryInfo.Delete without recursion throws IOException if the folder still
-                // holds other entries.
+                // Any other entry left in the folder keeps it, and false is returned.
+                if (storeDirectory.EnumerateFileSystemInfos().Any())
+                {
+                    return false;
+                }
+
                 storeDirectory.Delete();
             }
 

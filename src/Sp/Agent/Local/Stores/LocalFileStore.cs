@@ -310,8 +310,9 @@ namespace Sp.Agent.Local.Stores
                 // PrepareUninitialize must run before the delete, while the directory still
                 // exists.
                 PrepareUninitialize(productId);
-                // Delete() is non-recursive. It throws IOException if anything is still inside,
-                // for example an entry that the file check above did not count.
+                // Any entry still inside that the file check above did not count keeps the folder,
+                // and the method returns false.
+                if (di.EnumerateFileSystemInfos().Any()) return false;
                 di.Delete();
             }
 

@@ -377,11 +377,16 @@ namespace Sp.Agent.Local.cf
                 }
 
                 // Other product files go first, because DirectoryInfo.Delete without the recursive
-                // flag throws an IOException on a non-empty directory.
+                // flag needs an empty directory.
                 DeleteProductFiles(productId);
 
-                // Non-recursive delete, so any file still present at this point makes the call
-                // throw rather than silently remove it.
+                // Any file still present at this point keeps the folder rather than being silently
+                // removed, and false is returned.
+                if (b.EnumerateFileSystemInfos().Any())
+                {
+                    return false;
+                }
+
                 b.Delete();
             }
 

@@ -22,9 +22,11 @@ namespace Sp.Agent.Local.Core.Stores
         [SuppressMessage("Microsoft.Design", "CA1062:Validate arguments of public methods", MessageId = "0")]
         public static bool IsSharingViolation(this IOException @ex)
         {
-            // Matches on the English message text, so a localized message never matches and this
-            // returns false. Null ex throws NullReferenceException.
-            return @ex.Message.Contains("it is being used by another process");
+            // Matches on the Windows error code ERROR_SHARING_VIOLATION (0x80070020), which holds in
+            // any display language, else on the English message text that .NET gives on other
+            // systems. Null ex throws NullReferenceException.
+            return @ex.HResult == unchecked((int) 0x80070020)
+                || @ex.Message.Contains("it is being used by another process");
         }
     }
 }
