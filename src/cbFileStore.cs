@@ -14,9 +14,9 @@ internal abstract partial class ow2072_fensadex : Ic2072_fensadex, IT2072_fensad
     /// <summary>
     /// Root folder of the licence store, passed in by the importing constructor.
     /// </summary>
-    private readonly string eso;
+    private readonly string rootPath;
 
-    internal ow2072_fensadex(string c) => eso = c;
+    internal ow2072_fensadex(string rootPath) => this.rootPath = rootPath;
     internal abstract bool StoreIsLazyInitialized { get; }
 
     internal abstract void InitializeAccess(string path);
@@ -43,12 +43,12 @@ internal abstract partial class ow2072_fensadex : Ic2072_fensadex, IT2072_fensad
 
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    internal IEnumerable<FileInfo> qyr(string e) =>
-        (IEnumerable<FileInfo>)PermutedExecutionServices.ExecuteMethod(this, "2f00a7af6a8e48e5a0d1c3b0858f36aa", "B2B632C08D9E8FE5B1B6F9D51F329C14", new object[] { e });
+    internal IEnumerable<FileInfo> GetLicenseFiles(string directoryPath) =>
+        (IEnumerable<FileInfo>)PermutedExecutionServices.ExecuteMethod(this, "2f00a7af6a8e48e5a0d1c3b0858f36aa", "B2B632C08D9E8FE5B1B6F9D51F329C14", new object[] { directoryPath });
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    private static Tuple<string, byte[]> qys(FileInfo f) =>
-        (Tuple<string, byte[]>)PermutedExecutionServices.ExecuteMethod(null, "0128bf5f24c34935bfe7830970a32480", "B2B632C08D9E8FE5B1B6F9D51F329C14", new object[] { f });
+    private static Tuple<string, byte[]> ReadLicenseFile(FileInfo file) =>
+        (Tuple<string, byte[]>)PermutedExecutionServices.ExecuteMethod(null, "0128bf5f24c34935bfe7830970a32480", "B2B632C08D9E8FE5B1B6F9D51F329C14", new object[] { file });
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public bool wd(string activationKey, Iq2072_fensadex productId) =>
@@ -59,7 +59,7 @@ internal abstract partial class ow2072_fensadex : Ic2072_fensadex, IT2072_fensad
         PermutedExecutionServices.ExecuteMethod(this, "e52b259272df4683ba3b3e0782163d6e", "B2B632C08D9E8FE5B1B6F9D51F329C14", new object[] { licenseData, activationKey, productId });
 
 
-    internal string ijx
+    internal string StorePath
     {
         [MethodImpl(MethodImplOptions.NoInlining)]
         get => (string)PermutedExecutionServices.ExecuteMethod(this, "9c1487dadf9d41529566d0d310dd8119", "B2B632C08D9E8FE5B1B6F9D51F329C14", new object[] { });
@@ -73,20 +73,20 @@ internal abstract partial class ow2072_fensadex : Ic2072_fensadex, IT2072_fensad
         PermutedExecutionServices.ExecuteMethod(this, "c3e6309835fe47b6b443c22e626835c4", "B2B632C08D9E8FE5B1B6F9D51F329C14", new object[] { productId });
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    internal DirectoryInfo qyy(Iq2072_fensadex p) =>
-        (DirectoryInfo)PermutedExecutionServices.ExecuteMethod(this, "07f4bd2b335345299196e3d8abbc9875", "B2B632C08D9E8FE5B1B6F9D51F329C14", new object[] { p });
+    internal DirectoryInfo GetProductDirectory(Iq2072_fensadex productId) =>
+        (DirectoryInfo)PermutedExecutionServices.ExecuteMethod(this, "07f4bd2b335345299196e3d8abbc9875", "B2B632C08D9E8FE5B1B6F9D51F329C14", new object[] { productId });
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    internal string qyz(Iq2072_fensadex q) =>
-        (string)PermutedExecutionServices.ExecuteMethod(this, "8504c5e41c2f4ebea0bf593e49374458", "B2B632C08D9E8FE5B1B6F9D51F329C14", new object[] { q });
+    internal string GetProbeFilePath(Iq2072_fensadex productId) =>
+        (string)PermutedExecutionServices.ExecuteMethod(this, "8504c5e41c2f4ebea0bf593e49374458", "B2B632C08D9E8FE5B1B6F9D51F329C14", new object[] { productId });
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public bool viv(Iq2072_fensadex productId) =>
         (bool)PermutedExecutionServices.ExecuteMethod(this, "3b8ea5a39170404da6204e4dfa7e2f13", "B2B632C08D9E8FE5B1B6F9D51F329C14", new object[] { productId });
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    internal void qzm(Iq2072_fensadex ae) =>
-        PermutedExecutionServices.ExecuteMethod(this, "de5f00b8bab74486aa788cae1ff4127d", "B2B632C08D9E8FE5B1B6F9D51F329C14", new object[] { ae });
+    internal void DeleteProductFiles(Iq2072_fensadex productId) =>
+        PermutedExecutionServices.ExecuteMethod(this, "de5f00b8bab74486aa788cae1ff4127d", "B2B632C08D9E8FE5B1B6F9D51F329C14", new object[] { productId });
 }
 
 /// <summary>
@@ -98,23 +98,23 @@ internal abstract partial class ow2072_fensadex : Ic2072_fensadex, IT2072_fensad
 [ExportMetadata("TypeId", "4957cfdae5954cfc983891582a6f7126")]
 internal sealed class lr2072_fensadex : ow2072_fensadex, Ik2072_fensadex, IO2072_fensadex, IZ2072_fensadex
 {
-    private readonly Action<DirectoryInfo> esp;
-    private readonly Action<string> esq;
+    private readonly Action<DirectoryInfo> directoryInitializationAction;
+    private readonly Action<string> accessAction;
 
     /// <summary>
     /// The root path must be a string, or the cast to the base constructor throws. Both actions are
     /// optional and stay null when nothing is exported under their names.
     /// </summary>
     [ImportingConstructor]
-    public lr2072_fensadex([Import("localLicenseStoreRootPath")] object ag, [ Import("localFileStoreDirectoryInitializationAction", AllowDefault = true)
-        ] object ah, [  Import("localFileStoreCBAccess", AllowDefault = true)
-        ] object ai) : base((string)ag)
+    public lr2072_fensadex([Import("localLicenseStoreRootPath")] object rootPath,
+        [Import("localFileStoreDirectoryInitializationAction", AllowDefault = true)] object directoryInitializationAction,
+        [Import("localFileStoreCBAccess", AllowDefault = true)] object accessAction) : base((string)rootPath)
     {
         // A non-null import that is not an Action<DirectoryInfo> throws InvalidCastException here
         // rather than on first use.
-        esp = (Action<DirectoryInfo>)ah;
+        this.directoryInitializationAction = (Action<DirectoryInfo>)directoryInitializationAction;
         // A null import leaves the field null, and any other type fails the cast.
-        esq =  ai != null ? (Action<string>)ai : null;
+        this.accessAction = accessAction != null ? (Action<string>)accessAction : null;
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -155,10 +155,10 @@ internal sealed class lr2072_fensadex : ow2072_fensadex, Ik2072_fensadex, IO2072
     /// </summary>
     void Ik2072_fensadex.Initialize(Iq2072_fensadex productId)
     {
-        DirectoryInfo ad = qyy(productId);
+        DirectoryInfo productDirectory = GetProductDirectory(productId);
         // Null-conditional, so a store without an initialization action still initializes without
         // error.
-        esp?.Invoke(ad);
+        directoryInitializationAction?.Invoke(productDirectory);
     }
     /// <summary>
     /// Returns false while licence files or other entries remain, and leaves the folder untouched.
@@ -166,23 +166,23 @@ internal sealed class lr2072_fensadex : ow2072_fensadex, Ik2072_fensadex, IO2072
     /// </summary>
     bool Ik2072_fensadex.Uninitialize(Iq2072_fensadex productId)
     {
-        DirectoryInfo ad = qyy(productId);
-        if (ad.Exists)
+        DirectoryInfo productDirectory = GetProductDirectory(productId);
+        if (productDirectory.Exists)
         { 
             // The file listing is checked before anything is deleted, so a folder still holding
             // licences is never removed.
-            if (qyr(ad.FullName).Any())
+            if (GetLicenseFiles(productDirectory.FullName).Any())
             {
                 return false;
             }
-            // qzm runs before the folder delete. Anything that remains in the folder afterwards
-            // keeps it, and false is returned.
-            qzm(productId);
-            if (ad.EnumerateFileSystemInfos().Any())
+            // DeleteProductFiles runs before the folder delete. Anything that remains in the folder
+            // afterwards keeps it, and false is returned.
+            DeleteProductFiles(productId);
+            if (productDirectory.EnumerateFileSystemInfos().Any())
             {
                 return false;
             }
-            ad.Delete();
+            productDirectory.Delete();
         }
         return true;
     }

@@ -21,7 +21,7 @@ internal abstract partial class ow2072_fensadex
             // FileShare.ReadWrite lets the file be read while another handle is writing it. The
             // 51-byte buffer is only a hint to FileStream. FileMode.Open throws
             // FileNotFoundException if the licence file does not exist yet.
-            using (var fileStream = new FileStream(pyh.qyz(pyi), FileMode.Open, FileAccess.Read, FileShare.ReadWrite, 51))
+            using (var fileStream = new FileStream(pyh.GetProbeFilePath(pyi), FileMode.Open, FileAccess.Read, FileShare.ReadWrite, 51))
             {
                 // The whole stream is copied into memory, so the caller gets the full file
                 // contents in pyj.
@@ -42,7 +42,7 @@ internal abstract partial class ow2072_fensadex
         /// Creates an empty file, or truncates an existing one to zero length. The handle is
         /// released at once so later opens are not blocked.
         /// </summary>
-        internal void iqg() => File.Create(ntf.qyz(ntg)).Dispose();
+        internal void iqg() => File.Create(ntf.GetProbeFilePath(ntg)).Dispose();
     }
     
     [CompilerGenerated]private sealed class lE2072_fensadex
@@ -50,7 +50,7 @@ internal abstract partial class ow2072_fensadex
         public ow2072_fensadex hln;
         public Iq2072_fensadex hlo;
 
-        internal void rhq() => File.Create(hln.qyz(hlo)).Dispose();
+        internal void rhq() => File.Create(hln.GetProbeFilePath(hlo)).Dispose();
     }
 
     [CompilerGenerated]private sealed class lB2072_fensadex
@@ -62,7 +62,7 @@ internal abstract partial class ow2072_fensadex
         internal void wxw()
         {
             // FileMode.Open requires the file to exist already, so a create step must come first.
-            using (var fileStream = new FileStream(aww.qyz(awx), FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite, 51))
+            using (var fileStream = new FileStream(aww.GetProbeFilePath(awx), FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite, 51))
             {
                 // Writing starts at offset zero. The file is not truncated, so if the new data is
                 // shorter than the old, the old trailing bytes remain.

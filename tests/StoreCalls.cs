@@ -127,10 +127,10 @@ namespace Sp.Agent.Local.Tests
                         Verify = ((IW2072_fensadex) e).Verify,
                         Initialize = ((Ik2072_fensadex) e).Initialize, Uninitialize = ((Ik2072_fensadex) e).Uninitialize,
                         Migrate = e.MigrateStore, NeedsMigration = e.StoreNeedsMigration, HasData = data.viv,
-                        Name = () => ((IO2072_fensadex) e).Name, StorePath = () => e.ijx, PlainPath = ((Ie2072_fensadex) e).ic,
+                        Name = () => ((IO2072_fensadex) e).Name, StorePath = () => e.StorePath, PlainPath = ((Ie2072_fensadex) e).ic,
                         Description = ((Ic2072_fensadex) e).wr,
-                        LicencePath = e.GetLicensePath, WritablePath = e.GetWritableLicensePath, ProbePath = e.qyz,
-                        ProductDirectory = e.qyy, Folder = ((IZ2072_fensadex) e).GetFolder,
+                        LicencePath = e.GetLicensePath, WritablePath = e.GetWritableLicensePath, ProbePath = e.GetProbeFilePath,
+                        ProductDirectory = e.GetProductDirectory, Folder = ((IZ2072_fensadex) e).GetFolder,
                         Mount = e.InitializeAccess, Lazy = () => e.StoreIsLazyInitialized
                     };
             }
