@@ -8,15 +8,14 @@ using Sp.Agent;
 using Sp.Agent.Core.Execution;
 using Sp.Agent.Local.Core.Stores;
 
-/* <auto_generated></auto_generated> */
-internal abstract partial class ow2072_fensadex : Ic2072_fensadex, IT2072_fensadex, IW2072_fensadex, Ie2072_fensadex
+internal abstract partial class FileStoreBase : Ic2072_fensadex, IT2072_fensadex, IW2072_fensadex, Ie2072_fensadex
 {
     /// <summary>
     /// Root folder of the licence store, passed in by the importing constructor.
     /// </summary>
     private readonly string rootPath;
 
-    internal ow2072_fensadex(string rootPath) => this.rootPath = rootPath;
+    internal FileStoreBase(string rootPath) => this.rootPath = rootPath;
     internal abstract bool StoreIsLazyInitialized { get; }
 
     internal abstract void InitializeAccess(string path);
@@ -96,7 +95,7 @@ internal abstract partial class ow2072_fensadex : Ic2072_fensadex, IT2072_fensad
 [Export("ICustomStore", typeof(object)), Shared]
 [ExportMetadata("PermutationId", "fensadex-4.1.2072.29")]
 [ExportMetadata("TypeId", "4957cfdae5954cfc983891582a6f7126")]
-internal sealed class lr2072_fensadex : ow2072_fensadex, Ik2072_fensadex, IO2072_fensadex, IZ2072_fensadex
+internal sealed class lr2072_fensadex : FileStoreBase, Ik2072_fensadex, IO2072_fensadex, IZ2072_fensadex
 {
     private readonly Action<DirectoryInfo> directoryInitializationAction;
     private readonly Action<string> accessAction;
@@ -195,7 +194,7 @@ internal sealed class lr2072_fensadex : ow2072_fensadex, Ik2072_fensadex, IO2072
         PermutedExecutionServices.ExecuteMethod(this, "dc2adf75c4514035bf787493fcf5f88c", "B2B632C08D9E8FE5B1B6F9D51F329C14", new object[] {path });
 }
 
-internal static class oe2072_fensadex
+internal static class FileStoreConstants
 {
-    public const string ivp = "4.1.2072.29";
+    public const string StoreVersion = "4.1.2072.29";
 }

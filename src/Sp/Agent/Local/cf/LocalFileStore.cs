@@ -230,7 +230,7 @@ namespace Sp.Agent.Local.cf
             File.Create(GetProbeFilePath(productId)).Close();
         }
 
-        private void HugeCreate(ProductId productId)
+        private void TruncateFile(ProductId productId)
         {
             // Same effect as CreateFile: the probe file is created or emptied and the handle
             // released straight away.

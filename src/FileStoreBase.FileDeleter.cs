@@ -7,17 +7,16 @@ using System;
 using System.IO;
 using System.Runtime.CompilerServices;
 
-internal abstract partial class ow2072_fensadex
+internal abstract partial class FileStoreBase
 {
-        [CompilerGenerated]
-    private sealed class on2072_fensadex
+    private sealed class FileDeleter
     {
-        public String lqg;
+        public String path;
         /// <summary>
         /// File.Delete does not throw when the file is already gone, so a repeated delete is
         /// harmless.
         /// </summary>
-        internal void yfb() => File.Delete(lqg);
+        internal void Delete() => File.Delete(path);
     }
 }
 
