@@ -71,9 +71,9 @@ internal abstract class Store : IAdvancedStore, IStore, IExtendedStore, ILicense
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    private static Tuple<string, byte[]> IterateDir(FileInfo f)
+    private static Tuple<string, byte[]> ReadLicenseFile(FileInfo file)
     {
-        return (Tuple<string, byte[]>)PermutedExecutionServices.ExecuteMethod(null, "bffcd96e3694435b9fb29b4d7eb8f8b0", "783FBD5B896FC7DC92EDC1F1382D1070", new object[] { f }, null, null);
+        return (Tuple<string, byte[]>)PermutedExecutionServices.ExecuteMethod(null, "bffcd96e3694435b9fb29b4d7eb8f8b0", "783FBD5B896FC7DC92EDC1F1382D1070", new object[] { file }, null, null);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -110,15 +110,15 @@ internal abstract class Store : IAdvancedStore, IStore, IExtendedStore, ILicense
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    internal DirectoryInfo GetTargetDirectoryInfo(IProductIdentifier p)
+    internal DirectoryInfo GetTargetDirectoryInfo(IProductIdentifier productId)
     {
-        return (DirectoryInfo)PermutedExecutionServices.ExecuteMethod(this, "dc4f4819246445839387fcec60c86a75", "783FBD5B896FC7DC92EDC1F1382D1070", new object[] { p }, null, null);
+        return (DirectoryInfo)PermutedExecutionServices.ExecuteMethod(this, "dc4f4819246445839387fcec60c86a75", "783FBD5B896FC7DC92EDC1F1382D1070", new object[] { productId }, null, null);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    internal string GetTargetFilePath(IProductIdentifier q)
+    internal string GetTargetFilePath(IProductIdentifier productId)
     {
-        return (string)PermutedExecutionServices.ExecuteMethod(this, "bd3eb5fad75749ceb7a171fe2f5234aa", "783FBD5B896FC7DC92EDC1F1382D1070", new object[] { q }, null, null);
+        return (string)PermutedExecutionServices.ExecuteMethod(this, "bd3eb5fad75749ceb7a171fe2f5234aa", "783FBD5B896FC7DC92EDC1F1382D1070", new object[] { productId }, null, null);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -128,8 +128,8 @@ internal abstract class Store : IAdvancedStore, IStore, IExtendedStore, ILicense
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    internal void RemoveLicense(IProductIdentifier ae)
+    internal void DeleteProductFiles(IProductIdentifier productId)
     {
-        PermutedExecutionServices.ExecuteMethod(this, "26bbf4a34bc04ef9a6251488d15ae752", "783FBD5B896FC7DC92EDC1F1382D1070", new object[] { ae }, null, null);
+        PermutedExecutionServices.ExecuteMethod(this, "26bbf4a34bc04ef9a6251488d15ae752", "783FBD5B896FC7DC92EDC1F1382D1070", new object[] { productId }, null, null);
     }
 }

@@ -128,8 +128,8 @@ internal sealed class StoreByCB : Store, IContainerStore, IFileStore, ICommonSto
                 return false;
             }
 
-            // Delete licensing folder as that's the only file that should be there
-            this.RemoveLicense(productId);
+            // Delete the store's own files, as no licence is left
+            this.DeleteProductFiles(productId);
             // Any other entry left keeps the folder
             if (targetDir.EnumerateFileSystemInfos().Any())
             {
