@@ -43,9 +43,7 @@ internal sealed class StoreByCB : Store, IContainerStore, IFileStore, ICommonSto
     {
         this._rootCallback = (Action<DirectoryInfo>)dirAction;
         // accessCallback is optional. When it is absent the field stays null.
-        this._accessCallback = (accessCallback == default(object))
-                               ? null 
-                               : (Action<string>)accessCallback;
+        this._accessCallback = (Action<string>)accessCallback;
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]

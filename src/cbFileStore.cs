@@ -113,7 +113,7 @@ internal sealed class lr2072_fensadex : FileStoreBase, Ik2072_fensadex, IO2072_f
         // rather than on first use.
         this.directoryInitializationAction = (Action<DirectoryInfo>)directoryInitializationAction;
         // A null import leaves the field null, and any other type fails the cast.
-        this.accessAction = accessAction != null ? (Action<string>)accessAction : null;
+        this.accessAction = (Action<string>)accessAction;
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]

@@ -44,8 +44,8 @@ namespace Sp.Agent.Local
             // A plain cast passes null through, so no null check is needed for the optional
             // action.
             this.storeDirectoryInitializationAction = (Action<DirectoryInfo>) storeDirectoryInitializationAction;
-            // The conditional has the same effect as a plain cast, which also passes null through.
-            this.cbAccessAction = cbAccessAction != null ? (Action<string>) cbAccessAction : null;
+            // Also optional, so null passes through the cast the same way.
+            this.cbAccessAction = (Action<string>) cbAccessAction;
         }
 
         /// <summary>

@@ -265,9 +265,7 @@ namespace Sp.Agent.Local.cf
             this.directoryInitializationAction = (System.Action<System.IO.DirectoryInfo>) directoryInitializationAction;
             // A null import stays null; a non-null import of any other delegate type makes this
             // cast throw InvalidCastException.
-            this.accessAction = (System.Action<System.String>) ((accessAction != null) 
-                                                            ? (System.Action<System.String>)accessAction 
-                                                            : null);
+            this.accessAction = (System.Action<System.String>) accessAction;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -353,10 +351,10 @@ namespace Sp.Agent.Local.cf
         /// </summary>
         void IStoreInitializer.Initialize(ProductId productId)
         {
-            var a = GetProductDirectory(productId);
+            var productDirectory = GetProductDirectory(productId);
             // The initialization action is optional (AllowDefault), so with none imported the
             // directory is only looked up.
-            directoryInitializationAction?.Invoke(a);
+            directoryInitializationAction?.Invoke(productDirectory);
         }
 
         /// <summary>
@@ -365,13 +363,12 @@ namespace Sp.Agent.Local.cf
         /// </summary>
         bool IStoreInitializer.Uninitialize(ProductId productId)
         {
-            var a = GetProductDirectory(productId);
-            var b = a;
-            if (b.Exists)
+            var productDirectory = GetProductDirectory(productId);
+            if (productDirectory.Exists)
             {
                 // Any license file left in the folder blocks removal, so a product never loses
                 // stored licenses through uninitialization.
-                if (GetLicenseFiles(b.FullName).Any())
+                if (GetLicenseFiles(productDirectory.FullName).Any())
                 {
                     return false;
                 }
@@ -382,12 +379,12 @@ namespace Sp.Agent.Local.cf
 
                 // Any file still present at this point keeps the folder rather than being silently
                 // removed, and false is returned.
-                if (b.EnumerateFileSystemInfos().Any())
+                if (productDirectory.EnumerateFileSystemInfos().Any())
                 {
                     return false;
                 }
 
-                b.Delete();
+                productDirectory.Delete();
             }
 
             // A missing product directory also counts as success, so calling this twice is
