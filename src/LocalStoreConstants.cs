@@ -4,7 +4,7 @@
 internal static class LocalStoreConstants
 {
     /// <summary>
-    /// Equals the version in StoreByCB's PermutationId metadata. Change both together.
+    /// The version in StoreByCB's PermutationId metadata.
     /// </summary>
     public const string StoreVersion = "4.1.2076.4";
 }

@@ -17,7 +17,7 @@ using Sp.Agent.Local.Core.Stores;
 /// </summary>
 [Export("ICustomStore", typeof(object))]
 [Shared]
-[ExportMetadata("PermutationId", "fensadex-4.1.2076.4")]
+[ExportMetadata("PermutationId", "fensadex-" + LocalStoreConstants.StoreVersion)]
 [ExportMetadata("TypeId", "4957cfdae5954cfc983891582a6f7126")]
 internal sealed class StoreByCB : Store, IContainerStore, IFileStore, ICommonStore
 {

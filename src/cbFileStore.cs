@@ -93,7 +93,7 @@ internal abstract partial class FileStoreBase : Ic2072_fensadex, IT2072_fensadex
 /// composition container.
 /// </summary>
 [Export("ICustomStore", typeof(object)), Shared]
-[ExportMetadata("PermutationId", "fensadex-4.1.2072.29")]
+[ExportMetadata("PermutationId", "fensadex-" + FileStoreConstants.StoreVersion)]
 [ExportMetadata("TypeId", "4957cfdae5954cfc983891582a6f7126")]
 internal sealed class lr2072_fensadex : FileStoreBase, Ik2072_fensadex, IO2072_fensadex, IZ2072_fensadex
 {

@@ -244,7 +244,7 @@ namespace Sp.Agent.Local.cf
     /// </summary>
     [Export("ICustomStore", typeof(object))]
     [Shared]
-    [ExportMetadata("PermutationId", "fensadex-4.1.2080.28")]
+    [ExportMetadata("PermutationId", "fensadex-" + PermutationVersion.Version)]
     [ExportMetadata("TypeId", "4957cfdae5954cfc983891582a6f7126")]
     internal sealed class LocalFileStore : LocalFileStoreBase, IStoreInitializer, IFileStore, IStoreFolderProvider
     {

@@ -12,7 +12,7 @@ namespace Sp.Agent.Local.cf {
   /// </summary>
   internal static class PermutationVersion {
     /// <summary>
-    /// Keep this in step with the suffix of the PermutationId metadata value.
+    /// The suffix of the PermutationId metadata value.
     /// </summary>
     public const string Version = "4.1.2080.28";
   }
