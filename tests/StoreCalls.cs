@@ -15,7 +15,7 @@ namespace Sp.Agent.Local.Tests
 {
     /// <summary>
     /// Composes a store as a host does and calls it through its members and interfaces, under one
-    /// name for each job whichever store it is.
+    /// name for each call whichever store it is.
     /// </summary>
     internal sealed class StoreCalls
     {
@@ -32,9 +32,9 @@ namespace Sp.Agent.Local.Tests
         public Func<bool> Lazy;
 
         /// <summary>
-        /// Composes store A, B, C, D or E from the root path and the optional actions, and picks
-        /// it by its PermutationId: A and B through System.ComponentModel.Composition, C, D and E
-        /// through System.Composition.
+        /// Composes the store of the class named from the root path and the optional actions, and
+        /// picks it by its PermutationId: the public stores through
+        /// System.ComponentModel.Composition, the internal ones through System.Composition.
         /// </summary>
         public static object Compose(string store, object rootPath, object initialize = null, object access = null)
         {
@@ -46,10 +46,11 @@ namespace Sp.Agent.Local.Tests
             }.Where(export => export.Value != null).ToList();
             var permutationId = new Dictionary<string, string>
             {
-                ["A"] = "fensadex-4.1.2080.28", ["B"] = "fensadex-4.1.2072.29",
-                ["C"] = "fensadex-4.1.2080.28", ["D"] = "fensadex-4.1.2076.4", ["E"] = "fensadex-4.1.2072.29"
+                ["LocalProductStore"] = "fensadex-4.1.2080.28", ["Stores.LocalFileStore"] = "fensadex-4.1.2072.29",
+                ["cf.LocalFileStore"] = "fensadex-4.1.2080.28", ["StoreByCB"] = "fensadex-4.1.2076.4",
+                ["lr2072_fensadex"] = "fensadex-4.1.2072.29"
             }[store];
-            if (store == "A" || store == "B")
+            if (store == "LocalProductStore" || store == "Stores.LocalFileStore")
             {
                 var container = new CompositionContainer(new AssemblyCatalog(typeof(ProductId).Assembly));
                 exports.ForEach(export => container.ComposeExportedValue(export.Key, export.Value));

@@ -8,12 +8,15 @@ using Xunit;
 namespace Sp.Agent.Local.Tests
 {
     /// <summary>
-    /// The jobs of the stores, each started from a store composed as a host does, on a folder that
+    /// What the stores do, each started from a store composed as a host does, on a folder that
     /// the test makes.
     /// </summary>
     public sealed class StoreTests : IDisposable
     {
-        public static readonly TheoryData<string> Stores = new TheoryData<string> { "A", "B", "C", "D", "E" };
+        public static readonly TheoryData<string> Stores = new TheoryData<string>
+        {
+            "LocalProductStore", "Stores.LocalFileStore", "cf.LocalFileStore", "StoreByCB", "lr2072_fensadex"
+        };
 
         private static readonly Action<DirectoryInfo> CreateFolder = folder => folder.Create();
 
@@ -35,11 +38,11 @@ namespace Sp.Agent.Local.Tests
         [Fact]
         public void EachFlavourComposesItsStoresUnderTheirPermutationIds()
         {
-            Assert.IsType<LocalProductStore>(StoreCalls.Compose("A", root));
-            Assert.IsType<Stores.LocalFileStore>(StoreCalls.Compose("B", root));
-            Assert.IsType<cf.LocalFileStore>(StoreCalls.Compose("C", root));
-            Assert.IsType<StoreByCB>(StoreCalls.Compose("D", root));
-            Assert.IsType<lr2072_fensadex>(StoreCalls.Compose("E", root));
+            Assert.IsType<LocalProductStore>(StoreCalls.Compose("LocalProductStore", root));
+            Assert.IsType<Stores.LocalFileStore>(StoreCalls.Compose("Stores.LocalFileStore", root));
+            Assert.IsType<cf.LocalFileStore>(StoreCalls.Compose("cf.LocalFileStore", root));
+            Assert.IsType<StoreByCB>(StoreCalls.Compose("StoreByCB", root));
+            Assert.IsType<lr2072_fensadex>(StoreCalls.Compose("lr2072_fensadex", root));
         }
 
         [Theory, MemberData(nameof(Stores))]

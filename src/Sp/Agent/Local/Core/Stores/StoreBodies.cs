@@ -33,7 +33,8 @@ namespace Sp.Agent.Local.Core.Stores
 
         static StoreBodies()
         {
-            // The ids of each purpose are listed in the order of the stores A to E.
+            // The ids of each purpose are listed in the order LocalProductStore, Stores.LocalFileStore,
+            // cf.LocalFileStore, StoreByCB and lr2072_fensadex.
             Add((store, args) => Licences(store, args[0]),
                 "057d5a4ffe0243faa762a2774a6042a3", "74b25c583bc24644a75c01e1977ae92c", "83fadd89b9154ed9a80265a2d7012ccd", "731f0d1dd45d4a24a5fc2c660f9b91b2", "fb721e9fd8de44508d54de924cd4805c");
             Add((store, args) => LicenceFiles((string) args[0]),
