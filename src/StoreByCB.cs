@@ -25,7 +25,7 @@ internal sealed class StoreByCB : Store, IContainerStore, IFileStore, ICommonSto
     /// Optional hook run when a product's folder is initialized. It is null when no export is
     /// found, because the import sets AllowDefault.
     /// </summary>
-    private readonly Action<DirectoryInfo> _rootCallback;
+    private readonly Action<DirectoryInfo> _directoryCallback;
     private readonly Action<string> _accessCallback;
 
     /// <summary>
@@ -41,7 +41,7 @@ internal sealed class StoreByCB : Store, IContainerStore, IFileStore, ICommonSto
                      object accessCallback)
         : base((string)localLicenseStoreRootPath)
     {
-        this._rootCallback = (Action<DirectoryInfo>)dirAction;
+        this._directoryCallback = (Action<DirectoryInfo>)dirAction;
         // accessCallback is optional. When it is absent the field stays null.
         this._accessCallback = (Action<string>)accessCallback;
     }
@@ -95,15 +95,15 @@ internal sealed class StoreByCB : Store, IContainerStore, IFileStore, ICommonSto
     }
 
     /// <summary>
-    /// Passes the product's directory to the root hook, which may not exist yet. With no hook
+    /// Passes the product's directory to the directory hook, which may not exist yet. With no hook
     /// registered, this does nothing.
     /// </summary>
     void IContainerStore.Initialize(IProductIdentifier productId)
     {
         DirectoryInfo targetDir = this.GetTargetDirectoryInfo(productId);
 
-        if (this._rootCallback != null)
-            this._rootCallback(targetDir);
+        if (this._directoryCallback != null)
+            this._directoryCallback(targetDir);
     }
 
     /// <summary>

@@ -188,7 +188,7 @@ namespace Sp.Agent.Local.cf
 
             // Local helper that removes a single file; File.Delete does nothing when the file is
             // absent but throws if the directory part of the path is missing.
-            void DeleteWithVerification(string path)
+            void DeleteFile(string path)
             {
                 File.Delete(path);
             }
